@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class SystemException : GameException {
+    public SystemException(string msg, GAME_EXCEPTION_TYPE e) : base (msg, e) {
+    }
+}
