@@ -222,8 +222,8 @@ public class Level
     foreach (var m in this.m_executingMachines)
     {
       var newState = m.execute(trace);
-      // Machines in a state other than IN_PROGRESS are dropped for the rest of this tick.
-      if (newState != Machine.MACHINE_STATE.IN_PROGRESS)
+      // Machines in a state other than RUNNING are dropped for the rest of this tick.
+      if (newState != Machine.MACHINE_STATE.RUNNING)
       {
         machinesToRemove.Add(m);
       }

@@ -761,7 +761,7 @@ public class Terminal : MonoBehaviour
         {
             NodeMap.NODE_STATE state = nodeMap.getNodeState(m_nodeMapCursorX, m_nodeMapCursorY);
             // Only won or unlocked nodes can be opened.
-            if (state == NodeMap.NODE_STATE.WON || state == NodeMap.NODE_STATE.UNLOCKED)
+            if (state == NodeMap.NODE_STATE.DONE || state == NodeMap.NODE_STATE.UNLOCKED)
             {
                 LevelNode node = nodeMap.m_nodes[m_nodeMapCursorX][m_nodeMapCursorY];
                 m_level = LevelLoader.load(node.m_level);

@@ -27,7 +27,7 @@ public class WhileStatement : Statement
         var result = m_statement.exec(m);
 
         // Truthiness comes from CompilerUtils.evalTruth, not asBool.
-        return new CompilerUtils.FlowChange(CompilerUtils.evalTruth(result, "while", m) ? CompilerUtils.FLOW.ENTER : CompilerUtils.FLOW.LEAVE);
+        return new CompilerUtils.FlowChange(CompilerUtils.evalTruth(result, "while", m) ? CompilerUtils.FLOW.WHILE : CompilerUtils.FLOW.END_WHILE);
     }
 
 }
