@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class LanguageTests
+{
+    [Fact]
+    public void CompileErrorsNameTheFault()
+    {
+        Assert.Contains("Missing closing parantesis.", TestUtil.compileError("print(1"));
+        Assert.Contains("unclosed if/while/for/function", TestUtil.compileError("if (1)\nprint(1)"));
+        Assert.Contains("Found else without matching if.", TestUtil.compileError("else\nendif"));
+        Assert.Contains("Disallowed var name: Print", TestUtil.compileError("Print = 1"));
+        Assert.Contains("Failed to parse integer.", TestUtil.compileError("a = 99999999999"));
+        // The message carries the line where the error is.
+        Assert.StartsWith("Line: 1\nSource: print(\"a\" b)", TestUtil.compileError("a = 1\nprint(\"a\" b)"));
+    }
+
+    [Fact]
+    public void OperatorsBindByLevel()
+    {
+        Assert.Equal(new List<string> { "7", "7", "5", "3", "1", "True", "10", "5", "False", "True", "True", "ab", "7", "7" },
+            TestUtil.printed("print(1 + 2 * 3)\nprint(2 * 3 + 1)\nprint(10 - 3 - 2)\nprint(7 / 2)\nprint(7 % 3)\n" +
+                "print(1 + 2 == 3)\nprint((6 & 3) | 8)\nprint(6 ^ 3)\nprint((1 == 1) && (2 == 3))\nprint((1 == 2) || true)\n" +
+                "print(true ^^ false)\nprint(\"a\" + \"b\")\na = 7\nprint(a++)\na -= 1\nprint(a)"));
+        Assert.Equal("Division by zero detected.", TestUtil.machineError("print(1 / 0)"));
+        Assert.StartsWith("Operators must be of identical type", TestUtil.machineError("print(1 + \"a\")"));
+        Assert.Equal("Undefined variable b.", TestUtil.machineError("print(b)"));
+    }
+
+    [Fact]
+    public void IfElsifElseTakeOneBranch()
+    {
+        Assert.Equal(new List<string> { "zero", "one", "many", "big", "done" },
+            TestUtil.printed("for(i=0; i<4; i++)\nif (i == 0)\nprint(\"zero\")\nelsif (i == 1)\nprint(\"one\")\nelse\n" +
+                "if (i == 3)\nprint(\"big\")\nelse\nprint(\"many\")\nendif\nendif\nendfor\nif (0)\nprint(\"never\")\nendif\nprint(\"done\")"));
+        Assert.Equal("Invalid if-test.", TestUtil.machineError("if (\"a\")\nendif"));
+    }
+
+    [Fact]
+    public void LoopsBreakAndContinue()
+    {
+        Assert.Equal(new List<string> { "1", "3", "5", "7" },
+            TestUtil.printed("i = 0\nwhile(true)\ni++\nif ((i % 2) == 0)\ncontinue\nendif\nif (i > 7)\nbreak\nendif\nprint(i)\nendwhile"));
+        Assert.Equal(new List<string> { "0", "1", "3", "4", "done" },
+            TestUtil.printed("for(i=0; i<10; i++)\nif (i == 2)\ncontinue\nendif\nif (i == 5)\nbreak\nendif\nprint(i)\nendfor\nprint(\"done\")"));
+        Assert.Equal(new List<string> { "00", "01", "10", "11" },
+            TestUtil.printed("for(i=0; i<2; i++)\nfor(j=0; j<2; j++)\nprint(string(i) + string(j))\nendfor\nendfor"));
+        Assert.Contains("Can't break outside of loops.", TestUtil.compileError("break"));
+    }
+
+    [Fact]
+    public void FunctionsRecurseAndReturn()
+    {
+        Assert.Equal(new List<string> { "120", "<null>", "ab" },
+            TestUtil.printed("func fact(n)\nif (n <= 1)\nreturn(1)\nendif\nreturn(n * fact(n - 1))\nendfunc\n" +
+                "func nothing()\nendfunc\nfunc cat(a, b)\nreturn(a + b)\nendfunc\nprint(fact(5))\nprint(nothing())\nprint(cat(\"a\", \"b\"))"));
+        Assert.StartsWith("Incorrect number of parameters for f, got: 2, expected: 1.", TestUtil.machineError("func f(a)\nendfunc\nf(1, 2)"));
+        Assert.Equal("Function not found: g.", TestUtil.machineError("g()"));
+        Assert.Contains("Can't return outside of functions.", TestUtil.compileError("return(1)"));
+        Assert.Contains("Functions must be declared on top level.", TestUtil.compileError("if (1)\nfunc f()\nendfunc\nendif"));
+    }
+
+    [Fact]
+    public void EvalRunsOneStatement()
+    {
+        Assert.Equal(new List<string> { "3" }, TestUtil.printed("print(eval(\"1 + 2\"))"));
+        Assert.Equal("Eval only takes one statement.", TestUtil.machineError("eval(\"\")"));
+        Assert.Equal("Can't run eval on null.", TestUtil.machineError("eval(null)"));
+        Assert.Equal(GameException.GAME_EXCEPTION_TYPE.MACHINE_EVAL_FAILED,
+            Assert.Throws<MachineException>(() => TestUtil.printed("eval(\"print(\")")).m_type);
+    }
+
+    [Fact]
+    public void EvalOfTheExploitHacksTheTarget()
+    {
+        // Code that yields the exploit string hacks as the string itself does.
+        Level level = TestUtil.play(LevelLoader.LEVEL_ENUM.HACKING_SIMPLE_EVAL, "send(\"exploit\", \"target\")");
+        Assert.True(level.m_machines[1].getHacked());
+        Assert.Contains("Success!", level.m_userMachine.getTerminalMessages());
+
+        level = TestUtil.play(LevelLoader.LEVEL_ENUM.HACKING_SIMPLE_EVAL, "send(\"1\", \"target\")");
+        Assert.Contains("Failure, target was not hacked.", level.m_userMachine.getTerminalMessages());
+
+        // A target that is not eval-exploitable is only broken by a crash.
+        level = TestUtil.play(LevelLoader.LEVEL_ENUM.TEST_LEVEL_CRASH, "send(\"exploit\", \"target\")");
+        Assert.False(level.m_machines[1].getHacked());
+    }
+
+    [Fact]
+    public void MachinesTalkOverTheNetwork()
+    {
+        Level level = new Level(LevelLoader.LEVEL_ENUM.SANDBOX_EMPTY);
+        level.addMachine(new UserMachine(),
+            "nreceive(x, \"\")\nprint(x)\nprint(last)\nsend(\"hi\", \"echo\")\nreceive(y, \"\")\nprint(y)\nprint(last)\nreceive(z, \"echo\")\nprint(z)");
+        level.addMachine(new Machine("echo"), "receive(a, \"\")\nsend(a + \"!\", last)\nbroadcast(\"bye\")");
+        level.addMachine(new Machine("listener"), "receive(m, \"echo\")\nprint(m + \" from \" + last)");
+        level.reset();
+        level.run();
+        Assert.Equal(new List<string> { "<null>", "<null>", "hi!", "echo", "bye", "Failure, echo was not hacked." },
+            level.m_userMachine.getTerminalMessages());
+        Assert.Equal(new List<string> { "bye from echo" }, level.m_machines[2].getTerminalMessages());
+
+        Assert.Equal("Machine not found: nobody", TestUtil.machineError("send(\"x\", \"nobody\")"));
+    }
+
+    [Fact]
+    public void BuffersPointersAndTokens()
+    {
+        Assert.Equal(new List<string> { "7", "< Buffer length: 10 data: \"  ab,cd   \" >", "ab", "5", "8", "True", "10", "<null>", "< Buffer length: 10 data: \"          \" >" },
+            TestUtil.printed("b = buffer(10)\np = b[2]\np.insert(\"ab,cd\")\nprint(p.offset())\nprint(b)\nq = b[2]\nprint(q.token(\",\"))\n" +
+                "print(q.offset())\nprint((q + 3).offset())\nprint(q.base() == b)\nprint(b.length())\nprint(q.token(\"x\"))\nb.clear()\nprint(b)"));
+        Assert.StartsWith("BufferPtr offset is out of bounds: -1", TestUtil.machineError("b = buffer(3)\np = b[0] - 1\np.token(\",\")"));
+        Assert.Equal("Variable must be a bufferptr.", TestUtil.machineError("b = buffer(3)\nb.insert(\"a\")"));
+    }
+
+    [Fact]
+    public void ListsGrowShrinkAndCompare()
+    {
+        Assert.Equal(new List<string> { "5", "1", "< List length: 4 data: [1, 9, 4, 5] >", "True", "0" },
+            TestUtil.printed("l = [3, 1, 2]\nl.add(4, 5)\nprint(l.length())\nl.remove(0)\nprint(l[0])\nl[1] = 9\nprint(l)\n" +
+                "m = [1, 9, 4, 5]\nprint(l == m)\nprint([].length())"));
+        Assert.StartsWith("10 is not a valid index in", TestUtil.machineError("l = [1]\nprint(l[10])"));
+        Assert.StartsWith("Can't apply method add on", TestUtil.machineError("l = 1\nl.add(2)"));
+    }
+}
