@@ -643,7 +643,7 @@ public class Compiler
             else if (checkMatch(ref source, m_noParamRegex, out m_matchingGroups))
             {
                 throwIfStatementIsSet(currStatement);
-                string command = m_matchingGroups[1].Value;
+                string command = m_matchingGroups[1].Value.ToLower();
                 checkIfSideEffect(command, stack);
                 currStatement = m_noParamClasses[command]();
             }

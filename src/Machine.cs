@@ -486,6 +486,7 @@ public class Machine
                 args.Add(nfs.exec(this));
             }
             addScope();
+            m_flow.Add(CompilerUtils.FLOW.FUNCTION_CALL);
             Scope funcScope = getScope();
 
             if(!m_code.m_entryPoints.ContainsKey(fc.m_funcName))
@@ -742,12 +743,18 @@ public class Machine
                     else if (flow == CompilerUtils.FLOW.RETURN)
                     {
                         // The call's scope is dropped before the result is stored, so the result
-                        // goes to the caller's scope.
+                        // goes to the caller's scope. The blocks the call left open go with it.
+                        while (getTopFlow() != CompilerUtils.FLOW.FUNCTION_CALL)
+                        {
+                            popTopFlow();
+                        }
+                        popTopFlow();
                         popScope();
                         addFunctionResult(fc.m_returnVals);
                     }
                     else if (flow == CompilerUtils.FLOW.END_FUNCTION)
                     {
+                        popTopFlow();
                         popScope();
                         addFunctionResult(new List<object>() { null });
                     }

@@ -37,6 +37,13 @@ public class LanguageTests
     }
 
     [Fact]
+    public void EndKeywordsAcceptCapitalLetters()
+    {
+        Assert.Equal(new List<string> { "1", "2", "3" },
+            TestUtil.printed("if (1)\nprint(1)\nendIf\ni = 2\nwhile(i < 3)\nprint(i++)\nendWhile\nfor(j=3; j<4; j++)\nprint(j)\nendFor\nfunc f()\nendFunc"));
+    }
+
+    [Fact]
     public void LoopsBreakAndContinue()
     {
         Assert.Equal(new List<string> { "1", "3", "5", "7" },
@@ -58,6 +65,18 @@ public class LanguageTests
         Assert.Equal("Function not found: g.", TestUtil.machineError("g()"));
         Assert.Contains("Can't return outside of functions.", TestUtil.compileError("return(1)"));
         Assert.Contains("Functions must be declared on top level.", TestUtil.compileError("if (1)\nfunc f()\nendfunc\nendif"));
+    }
+
+    [Fact]
+    public void ReturnFromInsideABlockLeavesTheCallersLoopIntact()
+    {
+        Level level = TestUtil.play(LevelLoader.LEVEL_ENUM.PROGRAMMING_IS_ODD,
+            "func odd(a)\n  if ((a % 2) == 1)\n    return(true)\n  endif\n  return(false)\nendfunc\n" +
+            "while(hasInput())\n  output(odd(input()))\nendwhile");
+        Assert.Contains("Success!", level.m_userMachine.getTerminalMessages());
+        Assert.Equal(new List<string> { "3", "done" },
+            TestUtil.printed("func first(l)\nfor(i=0; i<l.length(); i++)\nwhile(true)\nif (l[i] > 2)\nreturn(l[i])\nendif\nbreak\nendwhile\nendfor\nendfunc\n" +
+                "l = [1, 2, 3, 4]\nfor(k=0; k<1; k++)\nprint(first(l))\nendfor\nprint(\"done\")"));
     }
 
     [Fact]
