@@ -3,7 +3,8 @@
 //   type TEXT                 TEXT typed in one frame
 //   key NAME[+NAME...]        KeyCode names pressed together in one frame, e.g. key LeftControl+R
 //   wait SECONDS              frames with no key for that long
-// After each command the text of "in" and "out" is printed when it changed, without rich-text tags.
+// After each command the text of "in" and "out" is printed when it changed, without rich-text tags;
+// marked text (the cursor, the current line) is shown in reverse video.
 using System;
 using System.IO;
 using System.Reflection;
@@ -14,7 +15,8 @@ using UnityEngine;
 public class EnginePlayer
 {
     const float FRAME_TIME = 1 / 60f;
-    static readonly Regex s_tags = new Regex("</?(color|mark|mspace)[^>]*>");
+    static readonly Regex s_tags = new Regex("</?(color|mspace)[^>]*>");
+    static readonly Regex s_markOn = new Regex("<mark[^>]*>");
 
     MonoBehaviour[] m_behaviours;
     TextMeshPro[] m_meshes;
@@ -128,7 +130,7 @@ public class EnginePlayer
             if (m_meshes[i].text != m_printed[i])
             {
                 m_printed[i] = m_meshes[i].text;
-                ret += "==== " + m_meshes[i].gameObject.name + " ====\n" + s_tags.Replace(m_printed[i], string.Empty) + "\n";
+                ret += "==== " + m_meshes[i].gameObject.name + " ====\n" + s_markOn.Replace(s_tags.Replace(m_printed[i], string.Empty), "\x1b[7m").Replace("</mark>", "\x1b[27m") + "\n";
             }
         }
         return ret;
