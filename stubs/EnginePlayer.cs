@@ -6,7 +6,6 @@
 // After each command the text of "in" and "out" is printed when it changed, without rich-text tags;
 // marked text (the cursor, the current line) is shown in reverse video.
 using System;
-using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using TMPro;
