@@ -497,7 +497,8 @@ public class Compiler
             {
                 // Nested compile calls for subexpressions find m_lineNum already set, so the error
                 // reports the outer script line and not the line inside the subexpression.
-                if (Compiler.m_lineNum == -1)
+                bool ownLine = Compiler.m_lineNum == -1;
+                if (ownLine)
                 {
                     Compiler.m_lineNum = linesIndex;
                     Compiler.m_sourceLine = lines[linesIndex];
@@ -519,8 +520,12 @@ public class Compiler
                     }
                     codeIndex++;
                 }
-                // Resetting after each line lets the next line record its own number and text.
-                Compiler.m_lineNum = -1;
+                // Resetting after each line lets the next line record its own number and text; only
+                // the call that recorded the line resets it, so the outer line keeps it.
+                if (ownLine)
+                {
+                    Compiler.m_lineNum = -1;
+                }
             }
             // Every if, while, for and func must be closed by the end of the script.
             if (stack.Count != 0)

@@ -485,24 +485,23 @@ public class Machine
             {
                 args.Add(nfs.exec(this));
             }
-            addScope();
-            m_flow.Add(CompilerUtils.FLOW.FUNCTION_CALL);
-            Scope funcScope = getScope();
-
             if(!m_code.m_entryPoints.ContainsKey(fc.m_funcName))
             {
                 throw new MachineException("Function not found: " + fc.m_funcName + ".", this,
                     GameException.GAME_EXCEPTION_TYPE.MACHINE_FUNCTION_NOT_FOUND);
             }
             Function fndef = m_code.m_entryPoints[fc.m_funcName];
-
-            funcScope.m_execPtr = fndef.m_line + 1;
             if (fndef.m_fs.m_parameters.Count != args.Count)
             {
                 throw new MachineException("Incorrect number of parameters for " +
                     fc.m_funcName + ", got: " + args.Count + ", expected: " + fndef.m_fs.m_parameters.Count + ".", this,
                     GameException.GAME_EXCEPTION_TYPE.MACHINE_MALFORMED_CALL);
             }
+            // Both checks run in the caller's scope, so an error names the calling line.
+            addScope();
+            m_flow.Add(CompilerUtils.FLOW.FUNCTION_CALL);
+            Scope funcScope = getScope();
+            funcScope.m_execPtr = fndef.m_line + 1;
             // storeVar writes into the scope returned by getScope, which is now funcScope, so the
             // parameters stay local to the call.
             for (int i = 0; i < args.Count; i++)

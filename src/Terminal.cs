@@ -20,13 +20,13 @@ public class Terminal : MonoBehaviour
     /// Lines that open a block and raise the indent of the lines after them. Leading whitespace is
     /// skipped, so the match does not depend on indentation the user typed.
     /// </summary>
-    static readonly Regex m_indentRegex = new Regex("^[\\s\\n]*((if *\\()|(else)|(while *\\()|(for *\\()|(func *[a-zA-Z] *\\()|(elsif *\\())");
+    static readonly Regex m_indentRegex = new Regex("^[\\s\\n]*((if *\\()|(else)|(while *\\()|(for *\\()|(func *[a-zA-Z_][\\da-zA-Z_]* *\\()|(elsif *\\())");
     /// <summary>
     /// Lines that close a block. They are dedented before they are drawn, so a closing keyword
     /// lines up with its opener. else and elsif match both regexes: they drop one level for
     /// themselves and raise it again for the lines after them.
     /// </summary>
-    static readonly Regex m_unIndentRegex = new Regex("^[\\s\\n]*((endif)|(else)|(endwhile)|(endfor)|(endfunc)|(elsif))");
+    static readonly Regex m_unIndentRegex = new Regex("^[\\s\\n]*((end[iI]f)|(else)|(end[wW]hile)|(end[fF]or)|(end[fF]unc)|(elsif))");
     /// <summary>
     /// Everything from the first $ to the end of the line is a comment. The replacement wraps that
     /// text, as group 1, in a colour tag.

@@ -1,7 +1,8 @@
 // Stand-in for the engine's player: it builds the scene that Terminal expects, starts the
 // components and runs frames, reading the player's keys from standard input, one command a line:
-//   type TEXT                 TEXT typed in one frame
-//   key NAME[+NAME...]        KeyCode names pressed together in one frame, e.g. key LeftControl+R
+//   type TEXT                 TEXT typed in one frame, then one frame with no key
+//   key NAME[+NAME...]        KeyCode names pressed together in one frame, then one frame with no
+//                             key (the keys are released), e.g. key LeftControl+R
 //   wait SECONDS              frames with no key for that long
 // After each command the text of "in" and "out" is printed when it changed, without rich-text tags;
 // marked text (the cursor, the current line) is shown in reverse video.
@@ -76,13 +77,14 @@ public class EnginePlayer
     }
 
     /// <summary>
-    /// Plays one command line: its frames, with the keys it presses held in the first of them.
+    /// Plays one command line: its frames, with the keys it presses held in the first of them and
+    /// released in the next.
     /// </summary>
     public void command(string line)
     {
         string[] parts = line.Split(new char[] { ' ' }, 2);
         string arg = parts.Length > 1 ? parts[1] : string.Empty;
-        int frames = 1;
+        int frames = 2;
         if (parts[0] == "type")
         {
             Input.inputString = arg;

@@ -13,6 +13,8 @@ public class LanguageTests
         Assert.Contains("Failed to parse integer.", TestUtil.compileError("a = 99999999999"));
         // The message carries the line where the error is.
         Assert.StartsWith("Line: 1\nSource: print(\"a\" b)", TestUtil.compileError("a = 1\nprint(\"a\" b)"));
+        // A nested compile of the subexpression leaves the outer line's information in place.
+        Assert.StartsWith("Line: 1\nSource: x = 5 +", TestUtil.compileError("a = 1\nx = 5 +"));
     }
 
     [Fact]
@@ -63,6 +65,8 @@ public class LanguageTests
                 "func nothing()\nendfunc\nfunc cat(a, b)\nreturn(a + b)\nendfunc\nprint(fact(5))\nprint(nothing())\nprint(cat(\"a\", \"b\"))"));
         Assert.StartsWith("Incorrect number of parameters for f, got: 2, expected: 1.", TestUtil.machineError("func f(a)\nendfunc\nf(1, 2)"));
         Assert.Equal("Function not found: g.", TestUtil.machineError("g()"));
+        // The error names the calling line, not a line of the call's new scope.
+        Assert.Equal("g(1, 2)", Assert.Throws<MachineException>(() => TestUtil.printed("a = 1\ng(1, 2)")).m_machine.getCurrentLine().m_source);
         Assert.Contains("Can't return outside of functions.", TestUtil.compileError("return(1)"));
         Assert.Contains("Functions must be declared on top level.", TestUtil.compileError("if (1)\nfunc f()\nendfunc\nendif"));
     }
