@@ -49,8 +49,6 @@ public class Buffer : CompilerUtils.Lengthable {
             string str = new string(m_buffer.m_contents, m_offset,
                 m_buffer.m_contents.Length - m_offset).Split(new string[] {tok},
                  System.StringSplitOptions.None)[0];
-            // Steps only str.Length, then one more below, so a token longer than one char is not
-            // fully skipped.
             m_offset += str.Length;
 
             // for when eof is reached with no token
@@ -59,7 +57,7 @@ public class Buffer : CompilerUtils.Lengthable {
                 return null;
             }
 
-            m_offset++; // jump over the token
+            m_offset += tok.Length; // jump over the token
             return str;
         }
 

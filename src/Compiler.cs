@@ -21,11 +21,11 @@ public class Compiler
     /// <summary>
     /// Reserved words that a variable name may not be, checked in lowercase.
     /// </summary>
-    private static readonly string m_disallowedVarNames = Compiler.m_functionNames + Compiler.m_dotMethodNames + Compiler.m_noParamNames;
+    private static readonly string m_disallowedVarNames = Compiler.m_functionNames + Compiler.m_sep + Compiler.m_dotMethodNames + Compiler.m_sep + Compiler.m_noParamNames;
     private static readonly System.Text.RegularExpressions.Regex m_functionRegex = new System.Text.RegularExpressions.Regex("^(" + Compiler.m_functionNames +") *\\(");
     private static readonly System.Text.RegularExpressions.Regex m_dotMethodRegex = new System.Text.RegularExpressions.Regex("^\\.(" + Compiler.m_dotMethodNames +") *\\(");
     private static readonly System.Text.RegularExpressions.Regex m_encloseRegex = new System.Text.RegularExpressions.Regex("^((\\()|(\\[))");
-    private static readonly System.Text.RegularExpressions.Regex m_noParamRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_noParamNames+")" );
+    private static readonly System.Text.RegularExpressions.Regex m_noParamRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_noParamNames+")\\b" );
     private static readonly System.Text.RegularExpressions.Regex m_disallowedVarNamesRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_disallowedVarNames+")$" );
     private static readonly System.Text.RegularExpressions.Regex m_inMiddleSpecOpRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_middleSpecOp+")");
     private static readonly System.Text.RegularExpressions.Regex m_inMiddleRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_middleOp+")");
@@ -34,7 +34,7 @@ public class Compiler
     private static readonly System.Text.RegularExpressions.Regex m_intVarRegex = new System.Text.RegularExpressions.Regex("^(-?[\\d][\\d]*)");
     private static readonly System.Text.RegularExpressions.Regex m_varRegex = new System.Text.RegularExpressions.Regex("^" + Compiler.m_nameRegex);
     private static readonly System.Text.RegularExpressions.Regex m_assignRegex = new System.Text.RegularExpressions.Regex("^\\=");
-    private static readonly System.Text.RegularExpressions.Regex m_functionDeclareRegex = new System.Text.RegularExpressions.Regex("^func *("+Compiler.m_nameRegex+") *\\(");
+    private static readonly System.Text.RegularExpressions.Regex m_functionDeclareRegex = new System.Text.RegularExpressions.Regex("^func +("+Compiler.m_nameRegex+") *\\(");
     private static readonly System.Text.RegularExpressions.Regex m_userFunctionCallRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_nameRegex+") *\\(");
     /// <summary>
     /// Matches whitespace, and also "$" together with the rest of the line.
@@ -340,11 +340,11 @@ public class Compiler
             }
             if (!inString)
             {
-                if (source[0] == startChar)
+                if (source[0] == '(' || source[0] == '[')
                 {
                     parenDepth++;
                 }
-                else if (source[0] == endChar)
+                else if (source[0] == ')' || source[0] == ']')
                 {
                     parenDepth--;
                 }
@@ -388,9 +388,9 @@ public class Compiler
         return l;
     }
     /// <summary>
-    /// Returns the text before the first place where r matches at paren depth 0 and outside quotes,
-    /// and leaves source starting at that place. If r never matches, it returns everything and
-    /// source becomes empty.
+    /// Returns the text before the first place where r matches after some non-space text, at
+    /// bracket depth 0 and outside quotes, and leaves source starting at that place. If r never
+    /// matches, it returns everything and source becomes empty.
     /// </summary>
     public static string getUntilRegexOp(ref string source, Regex r)
     {
@@ -399,7 +399,7 @@ public class Compiler
         int parenDepth = 0;
         while (source.Length != 0)
         {
-            if (!inString && parenDepth == 0 && r.IsMatch(source))
+            if (!inString && parenDepth == 0 && curr.Trim().Length != 0 && r.IsMatch(source))
             {
                 return curr;
             }
@@ -409,9 +409,13 @@ public class Compiler
             }
             if (!inString)
             {
-                if (source[0] == '(')
+                if (source[0] == '(' || source[0] == '[')
                 {
                     parenDepth++;
+                }
+                else if (source[0] == ']')
+                {
+                    parenDepth--;
                 }
                 else if (source[0] == ')')
                 {
@@ -733,6 +737,10 @@ public class Compiler
                         s += source[0];
                     }
                     source = source.Substring(1);
+                }
+                if (source.Length == 0)
+                {
+                    throw new CompilerException("Missing closing quote.", GameException.GAME_EXCEPTION_TYPE.COMPILER_PARSE_VALUE_ERROR);
                 }
                 // Removes only the closing quote, because the pattern is anchored to the start.
                 source = m_stringVarRegex.Replace(source, string.Empty);

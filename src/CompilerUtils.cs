@@ -32,8 +32,7 @@ public static class CompilerUtils
 		}
 
 		/// <summary>
-		/// Lists compare equal element by element, in order; a null element in this list throws on
-		/// Equals.
+		/// Lists compare equal element by element, in order.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -46,19 +45,21 @@ public static class CompilerUtils
 				return false;
 
 			for (int i = 0; i < Count; i++)
-				if (!this[i].Equals(l[i]))
+				if (!Equals(this[i], l[i]))
 					return false;
 
 			return true;
 		}
 
 		/// <summary>
-		/// Hash stays reference-based, so two equal lists usually hash differently and do not work
-		/// as matching dictionary keys.
+		/// Built from the elements, so lists that are Equals hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			int hash = Count;
+			foreach (Object o in this)
+				hash = hash * 31 + (o != null ? o.GetHashCode() : 0);
+			return hash;
 		}
 
 		public override string ToString()
@@ -69,7 +70,7 @@ public static class CompilerUtils
 				if (r.Length != 0)
 					r += ", ";
 
-				r += this[i].ToString();
+				r += this[i] != null ? this[i].ToString() : NULL_STRING;
 			}
 
 			return String.Format("< List length: {0} data: [{1}] >", Count, r);
@@ -216,9 +217,7 @@ public static class CompilerUtils
 				return false;
 
 			FlowChange f = (FlowChange)obj;
-			// && binds tighter than ||, so a non-null m_params equal to the other's params makes
-			// this true whatever m_fl and m_funcName are.
-			return m_fl == f.m_fl && m_funcName == f.m_funcName && m_params == null && f.m_params == null || m_params != null && m_params.Equals(f.m_params); // lazy
+			return m_fl == f.m_fl && m_funcName == f.m_funcName && (m_params == null && f.m_params == null || m_params != null && m_params.Equals(f.m_params)); // lazy
 		}
 
 		public override int GetHashCode()

@@ -1102,9 +1102,8 @@ public static class LevelLoader
 		{
 			int random = UnityEngine.Random.Range(1, 1000);
 			input.Add(random);
-			bool isPrime = true;
-			// 2 is handled before the even check because it is the only even prime. Note that 1
-			// skips both checks and the loop never runs, so it is reported as prime.
+			// 1 is not prime. 2 is handled before the even check because it is the only even prime.
+			bool isPrime = random != 1;
 			if (random == 2)
 			{
 				expectedOutput.Add(true);

@@ -427,7 +427,7 @@ public class Machine
 
         if(m_trace)
         {
-            debug(v.ToString() + " stored as " + name);
+            debug((v != null ? v.ToString() : CompilerUtils.NULL_STRING) + " stored as " + name);
         }
         scope.m_vars[name] = v;
     }

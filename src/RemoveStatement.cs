@@ -40,7 +40,7 @@ public class RemoveStatement : NonFlowStatement
                 foreach (var i in exps)
                     ((CompilerUtils.ListType)result).RemoveAt(asInt(i, m));
             else
-                throw new MachineException("Can't apply method remove on " + result.ToString() + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_TYPE_MISMATCH);
+                throw new MachineException("Can't apply method remove on " + (result != null ? result.ToString() : CompilerUtils.NULL_STRING) + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_TYPE_MISMATCH);
         }
 
         return null;

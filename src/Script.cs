@@ -83,7 +83,7 @@ public class AccessorStatement : NonFlowStatement, Assignable
 			}
 		}
 		else
-			throw new MachineException(v.ToString() + " can't be indexed.", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_INDEX_FAILURE);
+			throw new MachineException((v != null ? v.ToString() : CompilerUtils.NULL_STRING) + " can't be indexed.", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_INDEX_FAILURE);
 
 		return ret;
 	}
@@ -121,6 +121,8 @@ public class AccessorStatement : NonFlowStatement, Assignable
 				throw new MachineException(i + " does not exist in " + v + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_INDEX_FAILURE);
 			}
 		}
+		else
+			throw new MachineException((v != null ? v.ToString() : CompilerUtils.NULL_STRING) + " can't be assigned by index.", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_INDEX_FAILURE);
 	}
 }
 
@@ -157,7 +159,7 @@ public class AddStatement : NonFlowStatement
 		if (var is CompilerUtils.ListType)
 			(((CompilerUtils.ListType)var)).AddRange(ret);
 		else
-			throw new MachineException("Can't apply method add on " + var.ToString() + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_TYPE_MISMATCH);
+			throw new MachineException("Can't apply method add on " + (var != null ? var.ToString() : CompilerUtils.NULL_STRING) + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_TYPE_MISMATCH);
 
 		return null;
 	}
@@ -222,7 +224,7 @@ public class ArithmeticStatement : NonFlowStatement
 
 				throw new MachineException("Not a valid operator for: " + lhsC.ToString() + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_OPERATOR_INVALID);
 			}
-			else if (lhsC is String)
+			else if (lhsC is String && m_op == CompilerUtils.OPERATOR.PLUS)
 				return ((String)lhsC) + ((String)rhsC);
 			throw new MachineException("Not a compatible type for arithemetic operations: " + lhsC.ToString() + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_OPERATOR_INVALID);
 		}
@@ -893,7 +895,7 @@ public class LengthStatement : NonFlowStatement
 		else if (result is CompilerUtils.Lengthable)
 			return ((CompilerUtils.Lengthable)result).length();
 		else
-			throw new MachineException("Can't get length of " + result.ToString() + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_TYPE_MISMATCH);
+			throw new MachineException("Can't get length of " + (result != null ? result.ToString() : CompilerUtils.NULL_STRING) + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_TYPE_MISMATCH);
 	}
 }
 

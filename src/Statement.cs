@@ -135,7 +135,7 @@ public abstract class Statement
         if (obj == null)
             throw new MachineException("Can't implicitly convert null to int.", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_NULL_VALUE);
         else if (obj is bool)
-            return (bool)obj ? int.MinValue : 0;
+            return (bool)obj ? 1 : 0;
         else if (obj is int)
             return (int)obj;
 
@@ -149,7 +149,7 @@ public abstract class Statement
     {
         if (obj is string)
             return (string)obj;
-        throw new MachineException("Invalid value attempted to be used as string " + obj.ToString() + ".", m, GameException.GAME_EXCEPTION_TYPE.COMPILER_PARSE_VALUE_ERROR);
+        throw new MachineException("Invalid value attempted to be used as string " + (obj != null ? obj.ToString() : CompilerUtils.NULL_STRING) + ".", m, GameException.GAME_EXCEPTION_TYPE.COMPILER_PARSE_VALUE_ERROR);
     }
 
     public Buffer asBuffer(object obj, Machine m)

@@ -391,8 +391,6 @@ public class Terminal : MonoBehaviour
                 input = input.Substring(0, col - 1) + input.Substring(col);
                 col--;
             }
-        }
-        else {
             m_holdBackspace = Math.Max(m_holdBackspace - 0.07, -0.4);
         }
         m_holdBackspace += Time.deltaTime;
@@ -997,7 +995,7 @@ public class Terminal : MonoBehaviour
             {
                 // Left at column 0 wraps to the end of the previous row. Right at the end of a row
                 // wraps to the start of the next row.
-                if (m_cursorCol == 0)
+                if (m_cursorCol == 0 && m_cursorRow > 0)
                 {
                     cursorUp(true);
                 }
@@ -1008,7 +1006,7 @@ public class Terminal : MonoBehaviour
             }
             if (Input.GetKeyDown(KeyCode.RightArrow))
             {
-                if (m_cursorCol == m_text[m_cursorRow].Length)
+                if (m_cursorCol == m_text[m_cursorRow].Length && m_cursorRow < m_text.Count - 1)
                 {
                     cursorDown(true);
                 }

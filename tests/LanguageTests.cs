@@ -27,6 +27,14 @@ public class LanguageTests
         Assert.Equal("Division by zero detected.", TestUtil.machineError("print(1 / 0)"));
         Assert.StartsWith("Operators must be of identical type", TestUtil.machineError("print(1 + \"a\")"));
         Assert.Equal("Undefined variable b.", TestUtil.machineError("print(b)"));
+        // A negative literal, or an index holding an operator, stays whole on an operator's right.
+        Assert.Equal(new List<string> { "2", "-15", "4" }, TestUtil.printed("print(5 + -3)\nprint(5 * -3)\nl = [1, 2, 3]\nprint(1 + l[1 + 1])"));
+    }
+
+    [Fact]
+    public void NamesThatBeginWithAKeywordAreNames()
+    {
+        Assert.Equal(new List<string> { "1", "in" }, TestUtil.printed("nullable = 1\nprint(nullable)\nfunc funcy()\nprint(\"in\")\nendfunc\nfuncy()"));
     }
 
     [Fact]
@@ -124,6 +132,7 @@ public class LanguageTests
         Assert.Equal(new List<string> { "bye from echo" }, level.m_machines[2].getTerminalMessages());
 
         Assert.Equal("Machine not found: nobody", TestUtil.machineError("send(\"x\", \"nobody\")"));
+        Assert.Equal("Invalid value attempted to be used as string <null>.", TestUtil.machineError("send(\"x\", null)"));
     }
 
     [Fact]
@@ -134,6 +143,10 @@ public class LanguageTests
                 "print(q.offset())\nprint((q + 3).offset())\nprint(q.base() == b)\nprint(b.length())\nprint(q.token(\"x\"))\nb.clear()\nprint(b)"));
         Assert.StartsWith("BufferPtr offset is out of bounds: -1", TestUtil.machineError("b = buffer(3)\np = b[0] - 1\np.token(\",\")"));
         Assert.Equal("Variable must be a bufferptr.", TestUtil.machineError("b = buffer(3)\nb.insert(\"a\")"));
+        Assert.EndsWith("can't be assigned by index.", TestUtil.machineError("b = buffer(3)\nb[0] = 5"));
+        // A token longer than one character is skipped whole.
+        Assert.Equal(new List<string> { "ab", "cd" },
+            TestUtil.printed("b = buffer(8)\np = b[0]\np.insert(\"ab::cd::\")\np = b[0]\nprint(p.token(\"::\"))\nprint(p.token(\"::\"))"));
     }
 
     [Fact]
@@ -144,5 +157,9 @@ public class LanguageTests
                 "m = [1, 9, 4, 5]\nprint(l == m)\nprint([].length())"));
         Assert.StartsWith("10 is not a valid index in", TestUtil.machineError("l = [1]\nprint(l[10])"));
         Assert.StartsWith("Can't apply method add on", TestUtil.machineError("l = 1\nl.add(2)"));
+        Assert.Equal("Can't get length of <null>.", TestUtil.machineError("l = null\nprint(l.length())"));
+        // List literals inside a call, null elements, and true as the index 1.
+        Assert.Equal(new List<string> { "True", "True", "< List length: 2 data: [1, <null>] >", "6" },
+            TestUtil.printed("print([1, 2] == [1, 2])\nl = [1, null]\nm = [1, null]\nprint(l == m)\nprint(l)\nl = [5, 6]\nprint(l[true])"));
     }
 }

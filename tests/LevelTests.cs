@@ -53,7 +53,7 @@ public class LevelTests
         { LevelLoader.LEVEL_ENUM.PROGRAMMING_SORT_NUMBERS,
             "while(hasInput())\nl = input()\nfor(i=0; i<l.length(); i++)\nfor(j=i+1; j<l.length(); j++)\nif (l[j] < l[i])\nt = l[i]\nl[i] = l[j]\nl[j] = t\nendif\nendfor\nendfor\noutput(l)\nendwhile" },
         { LevelLoader.LEVEL_ENUM.PROGRAMMING_IS_PRIME,
-            "while(hasInput())\nn = input()\np = true\nif ((n % 2) == 0)\np = (n == 2)\nendif\nfor(j=3; (j*j)<=n; j+=2)\nif ((n % j) == 0)\np = false\nendif\nendfor\noutput(p)\nendwhile" },
+            "while(hasInput())\nn = input()\np = (n != 1)\nif ((n % 2) == 0)\np = (n == 2)\nendif\nfor(j=3; (j*j)<=n; j+=2)\nif ((n % j) == 0)\np = false\nendif\nendfor\noutput(p)\nendwhile" },
         { LevelLoader.LEVEL_ENUM.HACKING_SIMPLE_EVAL, EXPLOIT_TO_TARGET },
         { LevelLoader.LEVEL_ENUM.HACKING_TEST_THEN_EVAL, "send(\"test\", \"target\")\n" + EXPLOIT_TO_TARGET },
         { LevelLoader.LEVEL_ENUM.HACKING_RECV_RANDOM, "receive(a, \"target\")\nsend(int(a) * 2, \"target\")\n" + EXPLOIT_TO_TARGET },
