@@ -17,39 +17,39 @@ public class Compiler
     private static readonly string m_middleOpLevel1 = "(\\+)|(-)";
     private static readonly string m_middleOpLevel2 = "(\\*)|(/)|(%)";
     private static readonly string m_middleOpLevel3 = "(&&)|(\\|\\|)|(\\^\\^)|(&)|(\\|)|(\\^)";
-    private static readonly string m_middleOp = m_middleOpLevel1 + Compiler.m_sep + m_middleOpLevel2 + Compiler.m_sep + m_middleOpLevel3;
+    private static readonly string m_middleOp = m_middleOpLevel1 + m_sep + m_middleOpLevel2 + m_sep + m_middleOpLevel3;
     /// <summary>
     /// Reserved words that a variable name may not be, checked in lowercase.
     /// </summary>
-    private static readonly string m_disallowedVarNames = Compiler.m_functionNames + Compiler.m_sep + Compiler.m_dotMethodNames + Compiler.m_sep + Compiler.m_noParamNames;
-    private static readonly System.Text.RegularExpressions.Regex m_functionRegex = new System.Text.RegularExpressions.Regex("^(" + Compiler.m_functionNames +") *\\(");
-    private static readonly System.Text.RegularExpressions.Regex m_dotMethodRegex = new System.Text.RegularExpressions.Regex("^\\.(" + Compiler.m_dotMethodNames +") *\\(");
-    private static readonly System.Text.RegularExpressions.Regex m_encloseRegex = new System.Text.RegularExpressions.Regex("^((\\()|(\\[))");
-    private static readonly System.Text.RegularExpressions.Regex m_noParamRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_noParamNames+")\\b" );
-    private static readonly System.Text.RegularExpressions.Regex m_disallowedVarNamesRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_disallowedVarNames+")$" );
-    private static readonly System.Text.RegularExpressions.Regex m_inMiddleSpecOpRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_middleSpecOp+")");
-    private static readonly System.Text.RegularExpressions.Regex m_inMiddleRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_middleOp+")");
-    private static readonly System.Text.RegularExpressions.Regex m_affixRegex = new System.Text.RegularExpressions.Regex("^((\\+\\+)|(--))");
-    private static readonly System.Text.RegularExpressions.Regex m_stringVarRegex = new System.Text.RegularExpressions.Regex("^\"");
-    private static readonly System.Text.RegularExpressions.Regex m_intVarRegex = new System.Text.RegularExpressions.Regex("^(-?[\\d][\\d]*)");
-    private static readonly System.Text.RegularExpressions.Regex m_varRegex = new System.Text.RegularExpressions.Regex("^" + Compiler.m_nameRegex);
-    private static readonly System.Text.RegularExpressions.Regex m_assignRegex = new System.Text.RegularExpressions.Regex("^\\=");
-    private static readonly System.Text.RegularExpressions.Regex m_functionDeclareRegex = new System.Text.RegularExpressions.Regex("^func +("+Compiler.m_nameRegex+") *\\(");
-    private static readonly System.Text.RegularExpressions.Regex m_userFunctionCallRegex = new System.Text.RegularExpressions.Regex("^("+Compiler.m_nameRegex+") *\\(");
+    private static readonly string m_disallowedVarNames = m_functionNames + m_sep + m_dotMethodNames + m_sep + m_noParamNames;
+    private static readonly Regex m_functionRegex = new Regex("^(" + m_functionNames +") *\\(");
+    private static readonly Regex m_dotMethodRegex = new Regex("^\\.(" + m_dotMethodNames +") *\\(");
+    private static readonly Regex m_encloseRegex = new Regex("^((\\()|(\\[))");
+    private static readonly Regex m_noParamRegex = new Regex("^("+m_noParamNames+")\\b" );
+    private static readonly Regex m_disallowedVarNamesRegex = new Regex("^("+m_disallowedVarNames+")$" );
+    private static readonly Regex m_inMiddleSpecOpRegex = new Regex("^("+m_middleSpecOp+")");
+    private static readonly Regex m_inMiddleRegex = new Regex("^("+m_middleOp+")");
+    private static readonly Regex m_affixRegex = new Regex("^((\\+\\+)|(--))");
+    private static readonly Regex m_stringVarRegex = new Regex("^\"");
+    private static readonly Regex m_intVarRegex = new Regex("^(-?[\\d][\\d]*)");
+    private static readonly Regex m_varRegex = new Regex("^" + m_nameRegex);
+    private static readonly Regex m_assignRegex = new Regex("^\\=");
+    private static readonly Regex m_functionDeclareRegex = new Regex("^func +("+m_nameRegex+") *\\(");
+    private static readonly Regex m_userFunctionCallRegex = new Regex("^("+m_nameRegex+") *\\(");
     /// <summary>
     /// Matches whitespace, and also "$" together with the rest of the line.
     /// </summary>
-    private static System.Text.RegularExpressions.Regex m_spaceRegex = new System.Text.RegularExpressions.Regex("^([\\s]|(\\$.*))+");
+    private static Regex m_spaceRegex = new Regex("^([\\s]|(\\$.*))+");
     private static string m_sourceLine = string.Empty;
     private static int m_lineNum = -1;
     /// <summary>
     /// Each binding level lists the operators where the right side of an operator at that level
     /// stops. Higher levels stop at more operators.
     /// </summary>
-    private static readonly System.Text.RegularExpressions.Regex m_arithBindingLevel1 = new System.Text.RegularExpressions.Regex("^(" + Compiler.m_middleSpecOp + Compiler.m_sep + Compiler.m_middleOpLevel1 + ")");
-    private static readonly System.Text.RegularExpressions.Regex m_arithBindingLevel2 = new System.Text.RegularExpressions.Regex("^(" + Compiler.m_middleSpecOp + Compiler.m_sep + Compiler.m_middleOpLevel1 + Compiler.m_sep + Compiler.m_middleOpLevel2 + ")");
-    private static readonly System.Text.RegularExpressions.Regex m_arithBindingLevel3 = new System.Text.RegularExpressions.Regex("^(" + Compiler.m_middleSpecOp + Compiler.m_sep + Compiler.m_middleOpLevel1 + Compiler.m_sep + Compiler.m_middleOpLevel2 + Compiler.m_sep + Compiler.m_middleOpLevel3 + ")");
-    private static Dictionary<string, System.Text.RegularExpressions.Regex> m_arithBindingLevels = new Dictionary<string, System.Text.RegularExpressions.Regex>()
+    private static readonly Regex m_arithBindingLevel1 = new Regex("^(" + m_middleSpecOp + m_sep + m_middleOpLevel1 + ")");
+    private static readonly Regex m_arithBindingLevel2 = new Regex("^(" + m_middleSpecOp + m_sep + m_middleOpLevel1 + m_sep + m_middleOpLevel2 + ")");
+    private static readonly Regex m_arithBindingLevel3 = new Regex("^(" + m_middleSpecOp + m_sep + m_middleOpLevel1 + m_sep + m_middleOpLevel2 + m_sep + m_middleOpLevel3 + ")");
+    private static Dictionary<string, Regex> m_arithBindingLevels = new Dictionary<string, Regex>()
     {
         {"+", m_arithBindingLevel1},
         {"-", m_arithBindingLevel1},
@@ -326,9 +326,9 @@ public class Compiler
     /// outSource. An empty last piece is dropped: "()" gives no items and "a,)" gives ["a"]. Throws
     /// if the closing character is never reached.
     /// </summary>
-    public static System.Collections.Generic.List<string> getParenString(string source, out string outSource, char startChar = '(', char endChar = ')')
+    public static List<string> getParenString(string source, out string outSource, char startChar = '(', char endChar = ')')
     {
-        System.Collections.Generic.List<string> l = new System.Collections.Generic.List<string>();
+        List<string> l = new List<string>();
         int parenDepth = 0;
         bool inString = false;
         string curr = string.Empty;
@@ -443,9 +443,9 @@ public class Compiler
     /// Because of this, "f(a b)" is rejected even though the parentheses are well formed. When
     /// expectedParams is null, any count is accepted.
     /// </summary>
-    public static string compileParenParam(string source, out System.Collections.Generic.List<Statement> code, System.Collections.Generic.List<int> expectedParams, string command, char startChar = '(', char endChar = ')')
+    public static string compileParenParam(string source, out List<Statement> code, List<int> expectedParams, string command, char startChar = '(', char endChar = ')')
     {
-        List<string> expressions = Compiler.getParenString(source, out source, startChar, endChar);
+        List<string> expressions = getParenString(source, out source, startChar, endChar);
         if (expectedParams != null && !expectedParams.Contains(expressions.Count))
         {
             throw new CompilerException(command + " expects " + expectedParams + " parameters got " + expressions.Count + ".", GameException.GAME_EXCEPTION_TYPE.COMPILER_NUM_PARAMS);
@@ -453,7 +453,7 @@ public class Compiler
         code = new List<Statement>();
         foreach (string currExp in expressions)
         {
-            CompiledCode currCompiled = Compiler.compile(currExp);
+            CompiledCode currCompiled = compile(currExp);
             if (currCompiled.lines.Count != 1)
             {
                 throw new CompilerException("Subexpression yielded multiple or one expressions, can only have one.", GameException.GAME_EXCEPTION_TYPE.COMPILER_NUM_PARAMS);
@@ -501,11 +501,11 @@ public class Compiler
             {
                 // Nested compile calls for subexpressions find m_lineNum already set, so the error
                 // reports the outer script line and not the line inside the subexpression.
-                bool ownLine = Compiler.m_lineNum == -1;
+                bool ownLine = m_lineNum == -1;
                 if (ownLine)
                 {
-                    Compiler.m_lineNum = linesIndex;
-                    Compiler.m_sourceLine = lines[linesIndex];
+                    m_lineNum = linesIndex;
+                    m_sourceLine = lines[linesIndex];
                 }
                 currStatement = compileStatement(lines[linesIndex], stack);
                 if (currStatement != null)
@@ -528,7 +528,7 @@ public class Compiler
                 // the call that recorded the line resets it, so the outer line keeps it.
                 if (ownLine)
                 {
-                    Compiler.m_lineNum = -1;
+                    m_lineNum = -1;
                 }
             }
             // Every if, while, for and func must be closed by the end of the script.
@@ -540,9 +540,9 @@ public class Compiler
         }
         catch (CompilerException e)
         {
-            if (Compiler.m_lineNum != -1)
+            if (m_lineNum != -1)
             {
-                throw Compiler.addLineInformation(e);
+                throw addLineInformation(e);
             }
             else
             {
@@ -552,9 +552,9 @@ public class Compiler
         catch (System.Exception e)
         {
             CompilerException compilerE = new CompilerException("Critical Error - make a screenshot!\n" + e.ToString(), GameException.GAME_EXCEPTION_TYPE.CRITICAL);
-            if (Compiler.m_lineNum != -1)
+            if (m_lineNum != -1)
             {
-                throw Compiler.addLineInformation(compilerE);
+                throw addLineInformation(compilerE);
             }
             else
             {
@@ -587,50 +587,50 @@ public class Compiler
     public static Statement compileStatement(string source, List<CompilerUtils.FLOW> stack)
     {
         Statement currStatement = null;
-        GroupCollection m_matchingGroups;
+        GroupCollection matchingGroups;
         while (source.Length != 0)
         {
-            if (checkMatch(ref source, m_functionRegex, out m_matchingGroups))
+            if (checkMatch(ref source, m_functionRegex, out matchingGroups))
             {
                 throwIfStatementIsSet(currStatement);
-                string command = m_matchingGroups[1].Value;
+                string command = matchingGroups[1].Value;
                 checkIfSideEffect(command, stack);
                 List<Statement> s;
                 source = compileParenParam(source, out s, null, command);
                 currStatement = m_functionClasses[command.ToLower()](s);
             }
-            else if (checkMatch(ref source, m_dotMethodRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_dotMethodRegex, out matchingGroups))
             {
                 if (currStatement == null)
                 {
                     throw new CompilerException("Methods using a dot require a statement.", GameException.GAME_EXCEPTION_TYPE.COMPILER_INVALID_DOT);
                 }
-                string command = m_matchingGroups[1].Value;
+                string command = matchingGroups[1].Value;
                 checkIfSideEffect(command, stack);
                 List<Statement> s;
                 source = compileParenParam(source, out s, null, command);
                 currStatement = m_dotMethods[command](currStatement, s);
             }
-            else if (checkMatch(ref source, m_functionDeclareRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_functionDeclareRegex, out matchingGroups))
             {
                 throwIfStatementIsSet(currStatement);
                 checkIfSideEffect("func", stack);
-                string commadName = m_matchingGroups[1].Value;
+                string commandName = matchingGroups[1].Value;
                 List<Statement> s;
                 source = compileParenParam(source, out s, null, "func");
-                currStatement = new FunctionStatement(commadName, s);
+                currStatement = new FunctionStatement(commandName, s);
             }
-            else if (checkMatch(ref source, m_userFunctionCallRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_userFunctionCallRegex, out matchingGroups))
             {
                 throwIfStatementIsSet(currStatement);
-                string commadName = m_matchingGroups[1].Value;
+                string commandName = matchingGroups[1].Value;
                 List<Statement> s;
-                source = compileParenParam(source, out s, null, commadName);
-                currStatement = new FunctionCallStatement(commadName, s);
+                source = compileParenParam(source, out s, null, commandName);
+                currStatement = new FunctionCallStatement(commandName, s);
             }
-            else if (checkMatch(ref source, m_encloseRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_encloseRegex, out matchingGroups))
             {
-                string s = m_matchingGroups[1].Value;
+                string s = matchingGroups[1].Value;
                 List<Statement> param;
                 if (currStatement == null && m_enclosedNoCurrParams.ContainsKey(s))
                 {
@@ -649,25 +649,25 @@ public class Compiler
                     throw new CompilerException(s+" has invalid placement", GameException.GAME_EXCEPTION_TYPE.COMPILER_MESSED_UP_PARAN);
                 }
             }
-            else if (checkMatch(ref source, m_noParamRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_noParamRegex, out matchingGroups))
             {
                 throwIfStatementIsSet(currStatement);
-                string command = m_matchingGroups[1].Value.ToLower();
+                string command = matchingGroups[1].Value.ToLower();
                 checkIfSideEffect(command, stack);
                 currStatement = m_noParamClasses[command]();
             }
-            else if (checkMatch(ref source, m_affixRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_affixRegex, out matchingGroups))
             {
-                string affix = m_matchingGroups[1].Value;
+                string affix = matchingGroups[1].Value;
                 if(currStatement == null)
                 {
                     throw new CompilerException(affix + " requires a left hand side.", GameException.GAME_EXCEPTION_TYPE.COMPILER_MISSING_AIRTH_PARAM);
                 }
                 currStatement = m_affixStatements[affix](currStatement);
             }
-            else if (currStatement == null && checkMatch(ref source, m_intVarRegex, out m_matchingGroups))
+            else if (currStatement == null && checkMatch(ref source, m_intVarRegex, out matchingGroups))
             {
-                string match = m_matchingGroups[0].Value;
+                string match = matchingGroups[0].Value;
                 int val;
                 // TryParse fails for literals outside the int range, for example "99999999999",
                 // and that becomes a compiler error here.
@@ -677,16 +677,16 @@ public class Compiler
                 }
                 currStatement = new ConstStatement(val);
             }
-            else if (checkMatch(ref source, m_inMiddleSpecOpRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_inMiddleSpecOpRegex, out matchingGroups))
             {
-                string middle = m_matchingGroups[1].Value;
+                string middle = matchingGroups[1].Value;
                 if (currStatement == null)
                 {
                     throw new CompilerException(middle + " requires a left hand side.", GameException.GAME_EXCEPTION_TYPE.COMPILER_MISSING_AIRTH_PARAM);
                 }
                 // The remainder is compiled as a separate program, so it must yield exactly one
                 // non-empty line. An empty remainder gives zero lines and is rejected.
-                List<Line> rightSide = Compiler.compile(source).lines;
+                List<Line> rightSide = compile(source).lines;
                 if (rightSide.Count == 1)
                 {
                     currStatement = m_inMiddleStatements[middle](currStatement, rightSide[0].m_statement);
@@ -697,15 +697,15 @@ public class Compiler
                 }
                 source = string.Empty;
             }
-            else if (checkMatch(ref source, m_inMiddleRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_inMiddleRegex, out matchingGroups))
             {
-                string arithOperator = m_matchingGroups[1].Value;
+                string arithOperator = matchingGroups[1].Value;
                 if (currStatement == null)
                 {
                     throw new CompilerException(arithOperator + " requires a left hand side.", GameException.GAME_EXCEPTION_TYPE.COMPILER_MISSING_AIRTH_PARAM);
                 }
                 Regex arithBinding = m_arithBindingLevels[arithOperator];
-                List<Line> rightSide = Compiler.compile(Compiler.getUntilRegexOp(ref source, arithBinding)).lines;
+                List<Line> rightSide = compile(getUntilRegexOp(ref source, arithBinding)).lines;
                 if (rightSide.Count == 1)
                 {
                     currStatement = m_inMiddleStatements[arithOperator](currStatement, rightSide[0].m_statement);
@@ -715,7 +715,7 @@ public class Compiler
                     throw new CompilerException("Arithmetic/boolean operators require a right hand side that doesn't contain multiple statements.", GameException.GAME_EXCEPTION_TYPE.COMPILER_MISSING_AIRTH_PARAM);
                 }
             }
-            else if (checkMatch(ref source, m_stringVarRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_stringVarRegex, out matchingGroups))
             {
                 string s = string.Empty;
                 while (source.Length != 0 && source[0] != '"')
@@ -746,13 +746,13 @@ public class Compiler
                 source = m_stringVarRegex.Replace(source, string.Empty);
                 currStatement = new ConstStatement(s);
             }
-            else if (checkMatch(ref source, m_assignRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_assignRegex, out matchingGroups))
             {
                 if (currStatement == null)
                 {
                     throw new CompilerException("Assign operations require a left hand side.", GameException.GAME_EXCEPTION_TYPE.COMPILER_MISSING_AIRTH_PARAM);
                 }
-                List<Line> rightSide = Compiler.compile(source).lines;
+                List<Line> rightSide = compile(source).lines;
                 if (rightSide.Count == 1)
                 {
                     currStatement = new AssignStatement(currStatement, rightSide[0].m_statement);
@@ -763,19 +763,19 @@ public class Compiler
                 }
                 source = string.Empty;
             }
-            else if (checkMatch(ref source, m_varRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_varRegex, out matchingGroups))
             {
                 // A bare name cannot follow a finished expression. The reserved-word check is done
                 // on the lowercase name against the whole word.
                 throwIfStatementIsSet(currStatement);
-                string varName = m_matchingGroups[0].Value;
+                string varName = matchingGroups[0].Value;
                 if(m_disallowedVarNamesRegex.IsMatch(varName.ToLower()))
                 {
                     throw new CompilerException("Disallowed var name: " + varName + " - conflicts with built-in.", GameException.GAME_EXCEPTION_TYPE.COMPILER_DISALLOWED_VAR_NAME);
                 }
                 currStatement = new VarStatement(varName);
             }
-            else if (checkMatch(ref source, m_spaceRegex, out m_matchingGroups))
+            else if (checkMatch(ref source, m_spaceRegex, out matchingGroups))
             {
                 continue;//ignore whitespaces
             }
