@@ -171,11 +171,11 @@ public class Level
     // Loops while step reports false, which means not every machine is done; it stops once step
     // returns true.
     int loop = 0;
-    bool m_hitError = false;
+    bool notDone = false;
     do
     {
       loop++;
-      m_hitError = !step(trace: trace);
+      notDone = !step(trace: trace);
       // The limit counts calls to step, not ticks: with 3 machines one tick can take several
       // calls, since each call runs only the machines still executing.
       if (loop > EXECLIMIT)
@@ -186,7 +186,7 @@ public class Level
             + " (program ran for too long).", 
             GameException.GAME_EXCEPTION_TYPE.MACHINE_NUM_EXEC_BROKEN);
       }
-    } while (m_hitError);
+    } while (notDone);
     // Always false; completion is reported through isWon inside step.
     return false;
   }

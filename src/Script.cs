@@ -607,17 +607,17 @@ public class EvalStatement : NonFlowStatement
 		else
 		{
 			// A non-string argument throws InvalidCastException here instead of a machine error.
-			String programCounter = (String)m_statement.exec(m);
-			if (programCounter == null)
+			String code = (String)m_statement.exec(m);
+			if (code == null)
 				throw new MachineException("Can't run eval on null.", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_NULL_VALUE);
 
 			// The raw text is checked before compiling, so the exploit string itself triggers the
 			// signal even though it is not valid code.
-			if (evalExploit && programCounter == CompilerUtils.EXPLOIT_STRING)
+			if (evalExploit && code == CompilerUtils.EXPLOIT_STRING)
 				throw new HackedSignal(m);
 			try
 			{
-				List<Line> lines = Compiler.compile(programCounter).lines;
+				List<Line> lines = Compiler.compile(code).lines;
 				// Exactly one compiled line is accepted; empty or multi-line source is rejected.
 				if (lines.Count == 1)
 					scope.m_evalResults[m_id] = s = lines[0].m_statement;

@@ -60,12 +60,12 @@ public abstract class Statement
     /// </summary>
     public object exec(Machine m)
     {
-        var unwind = m.getScope();
-        if (unwind.m_statementResults.ContainsKey(m_id))
-            return unwind.m_statementResults[m_id];
+        var scope = m.getScope();
+        if (scope.m_statementResults.ContainsKey(m_id))
+            return scope.m_statementResults[m_id];
 
         var result = execInternal(m);
-        unwind.m_statementResults[m_id] = result;
+        scope.m_statementResults[m_id] = result;
         return result;
     }
 
