@@ -64,10 +64,10 @@ public static class Storage  {
 
     public static void setAllWonGameState() {
         GameState.Instance.m_wonLevels.Clear();
-        // Adds every enum value from SANDBOX_EMPTY up to integer 43; new levels at 44 or above are
-        // left out.
+        // Adds every playable level, from SANDBOX_EMPTY up to MAX_LEVEL; the test levels after it
+        // are left out.
         for (LevelLoader.LEVEL_ENUM lev = LevelLoader.LEVEL_ENUM.SANDBOX_EMPTY;
-            (int)lev < 44; lev++) {
+            lev < LevelLoader.LEVEL_ENUM.MAX_LEVEL; lev++) {
             GameState.Instance.m_wonLevels.Add(lev);
         }
         saveGameState();
