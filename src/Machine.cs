@@ -551,7 +551,7 @@ public class Machine
                 if (statementResult is CompilerUtils.FlowChange)
                 {
                     CompilerUtils.FlowChange fc = (CompilerUtils.FlowChange)statementResult;
-                    CompilerUtils.FLOW flow = (fc.m_fl);
+                    CompilerUtils.FLOW flow = fc.m_fl;
                     if (flow == CompilerUtils.FLOW.IF)
                     {
                         // A taken if whose next line is an elsif skips the whole chain to just

@@ -31,9 +31,9 @@ public static class RenderingUtils {
 	// Each channel blends the white base toward the palette colour; with the default factor 0.3,
 	// palette red gives 255*0.7 + 255*0.3 = 255, 0*0.7 + 0*0.3 = 0, so the tag is #FFB2B2 after
 	// truncation to int.
-	return "<color=" + toHex((int)((float)m_baseFontColor.r * otherFactor + (float)newColor.r * colorFactor),
-				 (int)((float)m_baseFontColor.g * otherFactor + (float)newColor.g * colorFactor),
-				 (int)((float)m_baseFontColor.b * otherFactor + (float)newColor.b * colorFactor)) + ">";
+	return "<color=" + toHex((int)(m_baseFontColor.r * otherFactor + newColor.r * colorFactor),
+				 (int)(m_baseFontColor.g * otherFactor + newColor.g * colorFactor),
+				 (int)(m_baseFontColor.b * otherFactor + newColor.b * colorFactor)) + ">";
     }
     /// <summary>
     /// Converts RGB numbers [0, 255] to its Hex equivalent.

@@ -64,7 +64,7 @@ public class AccessorStatement : NonFlowStatement, Assignable
 		{
 			try
 			{
-				ret = (((CompilerUtils.ListType)v))[asInt(i, m)];
+				ret = ((CompilerUtils.ListType)v)[asInt(i, m)];
 			}
 			catch (ArgumentOutOfRangeException)
 			{
@@ -103,7 +103,7 @@ public class AccessorStatement : NonFlowStatement, Assignable
 		{
 			try
 			{
-				(((CompilerUtils.ListType)v))[asInt(i, m)] = o;
+				((CompilerUtils.ListType)v)[asInt(i, m)] = o;
 			}
 			catch (ArgumentOutOfRangeException)
 			{
@@ -157,7 +157,7 @@ public class AddStatement : NonFlowStatement
 
 		Object var = m.getVar(name);
 		if (var is CompilerUtils.ListType)
-			(((CompilerUtils.ListType)var)).AddRange(ret);
+			((CompilerUtils.ListType)var).AddRange(ret);
 		else
 			throw new MachineException("Can't apply method add on " + (var != null ? var.ToString() : CompilerUtils.NULL_STRING) + ".", m, GameException.GAME_EXCEPTION_TYPE.MACHINE_TYPE_MISMATCH);
 

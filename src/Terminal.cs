@@ -257,8 +257,7 @@ public class Terminal : MonoBehaviour
                 indent = Math.Max(indent - 1, 0);
             }
             if (cursor && i == m_cursorRow) {
-                string pat = lines[i];
-                pat = string.Empty;
+                string pat = string.Empty;
                 if (m_cursorCol > 0) {
                     pat += lines[i].Substring(0, m_cursorCol);
                 }
@@ -482,16 +481,12 @@ public class Terminal : MonoBehaviour
             m_panelWidth = Camera.main.rect.width * Camera.main.orthographicSize * Camera.main.aspect;
             m_panelHeight = Camera.main.rect.height * Camera.main.orthographicSize;
 
-            RectTransform rt;
-
-            rt = m_inRect;
-            rt.sizeDelta = m_outRect.sizeDelta = new Vector2(m_panelWidth, m_panelHeight * 2);
+            m_inRect.sizeDelta = m_outRect.sizeDelta = new Vector2(m_panelWidth, m_panelHeight * 2);
 
             m_inMesh.transform.localPosition = new Vector3(-m_panelWidth, m_panelHeight);
             m_outMesh.transform.localPosition = new Vector3(0, m_panelHeight);
 
-            TextMeshPro tm = m_inMesh;
-            m_outMesh.fontSize = tm.fontSize = m_fontSize;            
+            m_outMesh.fontSize = m_inMesh.fontSize = m_fontSize;            
         }
     }
 
