@@ -247,12 +247,10 @@ public class Compiler
     };
     private abstract class EnclosedParam
     {
-        public char m_startChar;
         public char m_endChar;
 
-        public EnclosedParam(char start, char end)
+        public EnclosedParam(char end)
         {
-            m_startChar = start;
             m_endChar = end;
         }
     }
@@ -260,7 +258,7 @@ public class Compiler
     {
         public Func<List<Statement>, Statement> m_statementGenerator;
 
-        public EnclosedParamNoCurr(Func<List<Statement>, Statement> gen, char start, char end) : base(start, end)
+        public EnclosedParamNoCurr(Func<List<Statement>, Statement> gen, char end) : base(end)
         {
             m_statementGenerator = gen;
         }
@@ -274,7 +272,7 @@ public class Compiler
     {
         public Func<List<Statement>, Statement, Statement> m_statementGenerator;
 
-        public EnclosedParamWithCurr(Func<List<Statement>, Statement, Statement> gen, char start, char end) : base(start, end)
+        public EnclosedParamWithCurr(Func<List<Statement>, Statement, Statement> gen, char end) : base(end)
         {
             m_statementGenerator = gen;
         }
@@ -293,12 +291,12 @@ public class Compiler
         {
             if(s.Count != 1) { throw new CompilerException("Paranthesis cannot be empty.", GameException.GAME_EXCEPTION_TYPE.COMPILER_EMPTY_PARAN); }
             return s[0];
-        }, '(', ')')},
-        {"[", new EnclosedParamNoCurr((s)=>new ListStatement(s), '[', ']')},
+        }, ')')},
+        {"[", new EnclosedParamNoCurr((s)=>new ListStatement(s), ']')},
     };
     private static Dictionary<string, EnclosedParamWithCurr> m_enclosedCurrParams = new Dictionary<string, EnclosedParamWithCurr>()
     {
-        {"[", new EnclosedParamWithCurr((s, curr)=>new AccessorStatement(curr, s), '[', ']')},
+        {"[", new EnclosedParamWithCurr((s, curr)=>new AccessorStatement(curr, s), ']')},
     };
     /// <summary>
     /// "x++" and "x--" are read as x += 1 and x -= 1.
@@ -326,7 +324,7 @@ public class Compiler
     /// outSource. An empty last piece is dropped: "()" gives no items and "a,)" gives ["a"]. Throws
     /// if the closing character is never reached.
     /// </summary>
-    public static List<string> getParenString(string source, out string outSource, char startChar = '(', char endChar = ')')
+    public static List<string> getParenString(string source, out string outSource, char endChar = ')')
     {
         List<string> l = new List<string>();
         int parenDepth = 0;
@@ -443,9 +441,9 @@ public class Compiler
     /// Because of this, "f(a b)" is rejected even though the parentheses are well formed. When
     /// expectedParams is null, any count is accepted.
     /// </summary>
-    public static string compileParenParam(string source, out List<Statement> code, List<int> expectedParams, string command, char startChar = '(', char endChar = ')')
+    public static string compileParenParam(string source, out List<Statement> code, List<int> expectedParams, string command, char endChar = ')')
     {
-        List<string> expressions = getParenString(source, out source, startChar, endChar);
+        List<string> expressions = getParenString(source, out source, endChar);
         if (expectedParams != null && !expectedParams.Contains(expressions.Count))
         {
             throw new CompilerException(command + " expects " + expectedParams + " parameters got " + expressions.Count + ".", GameException.GAME_EXCEPTION_TYPE.COMPILER_NUM_PARAMS);
@@ -635,13 +633,13 @@ public class Compiler
                 if (currStatement == null && m_enclosedNoCurrParams.ContainsKey(s))
                 {
                     EnclosedParamNoCurr func = m_enclosedNoCurrParams[s];
-                    source = compileParenParam(source, out param, null, "Paranthesis", func.m_startChar, func.m_endChar);
+                    source = compileParenParam(source, out param, null, "Paranthesis", func.m_endChar);
                     currStatement = func.generate(param);
                 }
                 else if(m_enclosedCurrParams.ContainsKey(s))
                 {
                     EnclosedParamWithCurr funcCurr = m_enclosedCurrParams[s];
-                    source = compileParenParam(source, out param, null, "Paranthesis", funcCurr.m_startChar, funcCurr.m_endChar);
+                    source = compileParenParam(source, out param, null, "Paranthesis", funcCurr.m_endChar);
                     currStatement = funcCurr.generate(param, currStatement);
                 }
                 else
